@@ -1,0 +1,13 @@
+using System;
+
+namespace abstractState
+{
+    [Serializable]
+    public struct PressureTable
+    {
+        public float pressure;
+        public float PV;
+        public byte sampleList;
+        public TimeSpan parkTime;
+    }
+}
