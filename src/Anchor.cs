@@ -41,9 +41,8 @@ namespace abstractState
             StateBase.basicStateEntry();
             currentAction = Action.setBellowsAnchorPosition;
             anchorTime = getParkTime();
-            // As in Park, the first callback after 1 s ends the period and parkTime serves only as
-            // the repeat period.
-            anchorTimer = new System.Threading.Timer(anchorTimerCallback, null, new System.TimeSpan(0, 0, 1), anchorTime);
+            // As in Park, the first callback, after the park time, ends the period.
+            anchorTimer = new System.Threading.Timer(anchorTimerCallback, null, anchorTime, anchorTime);
             sbTemp.Clear();
             sbTemp.Append("Starting anchor period = ");
             sbTemp.Append(anchorTime.ToString());            
@@ -109,16 +108,15 @@ namespace abstractState
             if (timedOut)
             {
                 StateBase.basicStateExit(true);
-                InstrumentHandler.instrumentTimer.Change(1, -1);
-                // The watchdog exit stops the timer; a normal exit leaves it running and the flag
-                // set until the next entry.
-                anchorTimer.Change(-1, -1);
-                anchorPeriodExpired = false;
             }
             else
             {
                 StateBase.basicStateExit(false);
             }
+            // Every exit stops the timer and clears the flag, so they cannot end the next anchor.
+            InstrumentHandler.instrumentTimer.Change(1, -1);
+            anchorTimer.Change(-1, -1);
+            anchorPeriodExpired = false;
             return successState;
         }
 

@@ -32,10 +32,14 @@ namespace abstractState
             currentAction = Action.setPV;
             BuoyancyControl.resetPVPID();
             SV.RunPVPID = true;
-            // The index restarts at 0 and skipDeepStations advances it past rows the float is
-            // already shallower than.
-            SV.PressureTableNum = 0;
-            skipDeepStations();
+            // Back from a park it went to itself, the float goes on from the row Park left.
+            // Otherwise the index restarts at 0 and skipDeepStations advances it past rows the float
+            // is already shallower than.
+            if (Program.PastState != Program.CPFStates.park || enteredFrom != Program.CPFStates.ascend)
+            {
+                SV.PressureTableNum = 0;
+                skipDeepStations();
+            }
             profileState.Clear(); profileState.Append(Profile.profileStateNone);
             return successState;
         }

@@ -244,25 +244,32 @@ namespace abstractState
 
         }
 
+        /// <summary>
+        /// Sends DataArray to the PC over XMODEM-1K; true when the receiver acknowledged the end.
+        /// </summary>
         public static bool SendFileWhole()
         {
             int i = 0;
-            bool retVal = false;
-            return retVal;
+            bool retVal = xmodemStart();
+            for (; retVal && i < DataArray.Length; i += xmBlockSize)
+                retVal = xmodemSendBlock(DataArray, i, DataArray.Length);
+            return xmodemFinish(retVal);
         }
 
         /// <summary>
         /// Reads the file in segments of maxFileSize bytes. Each loop seeks to the running offset,
         /// so sentLength must equal the file position where the next segment starts. For a
-        /// 600000-byte file that is one read of 524288 and one of 75712.
+        /// 600000-byte file that is one read of 524288 and one of 75712. The segments go to the PC
+        /// as one XMODEM-1K transfer, the block numbers running on from segment to segment.
         /// </summary>
-        public static void SendFilePieces()
+        public static bool SendFilePieces()
         {
             int segmentSize = maxFileSize;
             int unsentLength = 0;
             int sentLength = 0;
-            
-            while (sentLength < uploadFileLength)
+            bool retVal = xmodemStart();
+
+            while (retVal && sentLength < uploadFileLength)
             {
                 unsentLength = uploadFileLength - sentLength;
                 int sendSize;
@@ -277,9 +284,137 @@ namespace abstractState
                 byte[] sendArray = new byte[sendSize];
                 uploadFile.Seek(sentLength, SeekOrigin.Begin);
                 uploadFile.Read(sendArray, 0, sendSize);
+                for (int i = 0; retVal && i < sendSize; i += xmBlockSize)
+                    retVal = xmodemSendBlock(sendArray, i, sendSize);
                 sentLength += sendSize;
             }
+            return xmodemFinish(retVal);
         }
+
+        #region XMODEM-1K sender
+        private const byte xmSTX = 0x02; // starts a 1024-byte block
+        private const byte xmEOT = 0x04;
+        private const byte xmACK = 0x06;
+        private const byte xmNAK = 0x15;
+        private const byte xmCAN = 0x18;
+        private const byte xmCRC = 0x43; // 'C': the receiver asks for CRC-16 instead of the checksum
+        private const byte xmPad = 0x1A;
+        private const int xmBlockSize = 1024;
+        private const int xmTries = 10;
+        private const int xmTimeout = 10000; // ms of receiver silence that counts as a failed try
+        private static byte[] xmPacket = new byte[xmBlockSize + 5];
+        private static byte[] xmEnd = { xmEOT };
+        private static byte[] xmCancel = { xmCAN, xmCAN };
+        private static byte xmBlockNum;
+        private static bool xmUseCRC;
+
+        /// <summary>
+        /// Takes the port from the command handler, so that it does not eat the receiver's answers,
+        /// and waits for the receiver's 'C' or NAK.
+        /// </summary>
+        private static bool xmodemStart()
+        {
+            detachEventHandler();
+            consolePort.ReadTimeout = xmTimeout;
+            xmBlockNum = 1;
+            for (int tries = 0; tries < 3; tries++)
+            {
+                int answer = xmodemRead();
+                if (answer == xmCRC || answer == xmNAK)
+                {
+                    xmUseCRC = (answer == xmCRC);
+                    return true;
+                }
+                if (answer == xmCAN)
+                    return false;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Sends the block of data that starts at offset, padded to 1024 bytes with 0x1A, until the
+        /// receiver acknowledges it. CAN, or xmTries NAKs or silences, fail it.
+        /// </summary>
+        private static bool xmodemSendBlock(byte[] data, int offset, int length)
+        {
+            int count = Math.Min(xmBlockSize, length - offset);
+            int check = 0;
+            xmPacket[0] = xmSTX;
+            xmPacket[1] = xmBlockNum;
+            xmPacket[2] = (byte)(255 - xmBlockNum);
+            Array.Copy(data, offset, xmPacket, 3, count);
+            for (int i = 3 + count; i < xmBlockSize + 3; i++)
+                xmPacket[i] = xmPad;
+            for (int i = 3; i < xmBlockSize + 3; i++)
+            {
+                if (xmUseCRC)
+                {
+                    check ^= xmPacket[i] << 8;
+                    for (int bit = 0; bit < 8; bit++)
+                        check = ((check & 0x8000) != 0) ? ((check << 1) ^ 0x1021) & 0xFFFF : (check << 1) & 0xFFFF;
+                }
+                else
+                    check = (check + xmPacket[i]) & 0xFF;
+            }
+            if (xmUseCRC)
+            {
+                xmPacket[xmBlockSize + 3] = (byte)(check >> 8);
+                xmPacket[xmBlockSize + 4] = (byte)check;
+            }
+            else
+                xmPacket[xmBlockSize + 3] = (byte)check;
+
+            for (int tries = 0; tries < xmTries; tries++)
+            {
+                consolePort.DiscardInBuffer();
+                consolePort.Write(xmPacket, 0, xmUseCRC ? xmBlockSize + 5 : xmBlockSize + 4);
+                int answer = xmodemRead();
+                if (answer == xmACK)
+                {
+                    xmBlockNum++;
+                    return true;
+                }
+                if (answer == xmCAN)
+                    return false;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Ends the transfer: EOT until the receiver acknowledges it, or CAN after a failure. Then
+        /// hands the port back to the command handler and sends the result to the console.
+        /// </summary>
+        private static bool xmodemFinish(bool sent)
+        {
+            bool acknowledged = false;
+            for (int tries = 0; sent && !acknowledged && tries < xmTries; tries++)
+            {
+                consolePort.DiscardInBuffer();
+                consolePort.Write(xmEnd, 0, 1);
+                acknowledged = (xmodemRead() == xmACK);
+            }
+            if (!acknowledged)
+                consolePort.Write(xmCancel, 0, 2);
+            consolePort.DataReceived += new SerialDataReceivedEventHandler(consolePortDataReceived);
+            SendLine(acknowledged ? sbFUS : sbFUF);
+            return acknowledged;
+        }
+
+        /// <summary>
+        /// The receiver's next byte, or -1 after xmTimeout ms of silence.
+        /// </summary>
+        private static int xmodemRead()
+        {
+            try
+            {
+                return consolePort.ReadByte();
+            }
+            catch (TimeoutException)
+            {
+                return -1;
+            }
+        }
+        #endregion
 
     }
 }

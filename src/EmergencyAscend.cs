@@ -90,6 +90,11 @@ namespace abstractState
             return Program.CPFStates.surfaceOps;
         }
 
+        public override int handleErrors(int returnVal, int currentAction)
+        {
+            return returnVal;
+        }
+
         private static int moveBellowsToEAPosition()
         {
             // A result of 1 becomes 2; every other result, including 0, is returned unchanged.

@@ -378,6 +378,10 @@ namespace abstractState
                     // The row must fit within 4096 bytes.
                     Array.Copy(UTF8Encoding.UTF8.GetBytes(sbWrite.ToString()), writeArray, sbWrite.Length);
                     logFile.Write(writeArray, 0, sbWrite.Length);
+                    // Each row on the card is one line; the console and debug output get their own line ends.
+                    logFile.Write(UTF8Encoding.UTF8.GetBytes("\r\n"), 0, 2);
+                    // The firmware never closes the log, so each row is flushed to the card as it is written.
+                    logFile.Flush();
                 }
                 else
                 {
@@ -473,7 +477,7 @@ namespace abstractState
             timeNow = DateTime.Now;
             fileName.Clear();
             fileName.Append(sdVol.RootDirectory);
-            fileName.Append(@"\");
+            fileName.Append(Path.DirectorySeparatorChar);
             fileName.Append(timeNow.Year);
             fileName.Append(@"-");
             fileName.Append(timeNow.Month);

@@ -1,5 +1,4 @@
 using System;
-using StructQueue;
 using System.Threading;
 
 namespace abstractState

@@ -173,7 +173,7 @@ namespace abstractState
     {
       fileName.Clear();
       fileName.Append(EngrLogger.sdVol.RootDirectory);
-      fileName.Append(@"\");
+      fileName.Append(Path.DirectorySeparatorChar);
       fileName.Append(Program.missionFileName);
       // Throws if the file named by Program.missionFileName is missing. The stream is not closed
       // on that path or if deserialization throws.

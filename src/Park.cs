@@ -42,10 +42,10 @@ namespace abstractState
         {
             StateBase.basicStateEntry();
             currentAction = Action.getInBand;
+            enteredFrom = Program.PastState;
             parkTime = getParkTime();
-            // Starts after 1 s and repeats with the park time as its period. The first callback
-            // marks the hold as over, so the hold lasts about 1 s rather than parkTime.
-            parkTimer = new Timer(parkTimerCallback, null, new TimeSpan(0, 0, 1), parkTime);   //Set start time to 1 second rather then 0 a second
+            // The first callback, after parkTime, marks the hold as over.
+            parkTimer = new Timer(parkTimerCallback, null, parkTime, parkTime);
             sbTemp.Clear();
             sbTemp.Append("Starting park period = ");
             sbTemp.Append(parkTime.ToString());
@@ -100,19 +100,16 @@ namespace abstractState
             if (timedOut)
             {
                 StateBase.basicStateExit(true);
-                // A due time of 1 with an infinite period fires one more sample and then stops
-                // periodic sampling.
-                InstrumentHandler.instrumentTimer.Change(1, -1);
-                parkTimer.Change(-1, -1);
-                parkPeriodExpired = false;
             }
             else
             {
-                // On a normal exit both timers keep running and parkPeriodExpired stays true; the
-                // next entry resets the flag, but a callback from the old park timer can set it
-                // again.
                 StateBase.basicStateExit(false);
             }
+            // A due time of 1 with an infinite period fires one more sample and then stops
+            // periodic sampling.
+            InstrumentHandler.instrumentTimer.Change(1, -1);
+            parkTimer.Change(-1, -1);
+            parkPeriodExpired = false;
             return successState;
         }
 
@@ -188,9 +185,9 @@ namespace abstractState
             if (parkPeriodExpired || parkTimedout)
             {
                 // Moves past the held row. It returns to descend only if rows remain in the
-                // descend table and the previous state was descend.
+                // descend table and the park was entered from descend.
                 SV.PressureTableNum++;
-                if (((SV.PressureTableNum < (Mission.descendTable.Length)) && (Program.PastState == Program.CPFStates.descend)))
+                if (((SV.PressureTableNum < (Mission.descendTable.Length)) && (enteredFrom == Program.CPFStates.descend)))
                 {
                     return Program.CPFStates.descend;
                 }

@@ -47,6 +47,12 @@ namespace abstractState
         protected static System.Text.StringBuilder profileState = new System.Text.StringBuilder(32);
 
         /// <summary>
+        /// The state that Park or StartCPMode was entered from, kept at its entry: Program.PastState
+        /// names it only on a state's first pass.
+        /// </summary>
+        protected static Program.CPFStates enteredFrom;
+
+        /// <summary>
         /// Picks the current table row. Park and anchor use the descend table only while the
         /// previous state was descend and the index is still inside that table, and the ascend
         /// table otherwise.

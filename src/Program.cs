@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SPOT;
 using System.Threading;
-using StructQueue;
 
 namespace abstractState
 {
@@ -69,8 +68,14 @@ namespace abstractState
         static System.Text.StringBuilder sbTemp = new System.Text.StringBuilder(128);
         public static System.Text.StringBuilder missionFileName = new System.Text.StringBuilder("mission60mWithHoldAt6.mis");
 
-        public static StructQueue.StructQueue sQueue = new StructQueue.StructQueue();
+        public static StructQueue sQueue = new StructQueue();
         static StructQueue.qStruct qStructure = new StructQueue.qStruct();
+
+        // Gains and limits for the platform velocity and pressure PIDs run by the Elmo.
+        public static PID pVPID = new PID(configFile.KPlatVel, configFile.TiPlatVel, configFile.TdPlatVel, configFile.TfPlatVel,
+            configFile.TtPlatVel, configFile.BPlatVel, configFile.uLowPlatVel, configFile.uHighPlatVel, configFile.hPlatVel);
+        public static PID PPID = new PID(configFile.KPressure, configFile.TiPressure, configFile.TdPressure, configFile.TfPressure,
+            configFile.TtPressure, configFile.BPressure, configFile.uLowPressure, configFile.uHighPressure, configFile.hPressure);
         
         public static void Main()
         {
@@ -104,6 +109,7 @@ namespace abstractState
             // 0 matches no state, so the first pass of the loop runs the entry actions of
             // initMission.
             PastState = 0;
+            EngrLogger.init();
             Mission.createMission(Mission.Missions.mission60mHold8);
             Mission.upMission();
 
@@ -144,9 +150,8 @@ namespace abstractState
                     // exceptions skip exit actions.
                     if (e is Microsoft.SPOT.ConstraintException)
                         cpfState[(int)CurrentState].doExitActions(true);
-                    // The returned state is discarded, so after a timeout the machine moves to the
-                    // NextState from the last completed pass, not to this return value.
-                    cpfState[(int)CurrentState].doTimeoutAction();
+                    // The state doTimeoutAction names is where the machine recovers to.
+                    NextState = cpfState[(int)CurrentState].doTimeoutAction();
                 }
                 // Disables the constraint before switching, so the next state's timeout starts
                 // fresh.
@@ -156,8 +161,22 @@ namespace abstractState
 
         }
 
+        /// <summary>
+        /// Takes every queued record off sQueue. A console "$GETDIR" lists the card's files; every
+        /// other record is dropped.
+        /// </summary>
         static void processSQ()
         {
+            while (sQueue.Count > 0)
+            {
+                qStructure = sQueue.Dequeue();
+                if (qStructure.qRecordType != StructQueue.QRecordType.BTConsole)
+                    continue;
+                sbTemp.Clear();
+                sbTemp.Append(System.Text.UTF8Encoding.UTF8.GetChars(qStructure.byteArray));
+                if (sbTemp.ToString().StartsWith("$GETDIR"))
+                    EngrLogger.getDirectory();
+            }
         }
     }
 }

@@ -25,7 +25,7 @@ namespace abstractState
       dd
     }
 
-    private static double dt;
+    private static double dt = configFile.SBE41SamplePeriod / 1000.0; // sample period in seconds
     public static bool stopSBE41Timer = false; //used to indicate a stop of the timer
 
     private static Timer SBE41Timer = null;
@@ -69,7 +69,7 @@ namespace abstractState
     /// <summary>
     /// Called once per pressure sample. The first call after initializeFilter is set primes every
     /// delay line with that sample, so a steady start gives zero velocity and zero variance. dt is
-    /// never assigned here and stays 0 unless set elsewhere, making the rates infinite or NaN.
+    /// the CTD's sample period in seconds.
     /// </summary>
     public static LPFResults LPFPressure(double pressureSample)
     {

@@ -42,6 +42,7 @@ namespace abstractState
         {
             StateBase.basicStateEntry();
             currentAction = Action.stopSBE41Timer;
+            enteredFrom = Program.PastState;
             return successState;
         }
 
@@ -80,9 +81,8 @@ namespace abstractState
         ///</summary>
         public override Program.CPFStates checkEvents()
         {
-            // After anchor the next state is deAnchor, otherwise ascend. PastState still holds the
-            // state that came before startCPMode here.
-            if (currentAction == Action.lastAction && Program.PastState == Program.CPFStates.anchor)
+            // After anchor the next state is deAnchor, otherwise ascend.
+            if (currentAction == Action.lastAction && enteredFrom == Program.CPFStates.anchor)
                 return Program.CPFStates.deAnchor;
             else if (currentAction == Action.lastAction)
                 return Program.CPFStates.ascend;
@@ -115,7 +115,7 @@ namespace abstractState
         {
             // A timeout clears the CP data flag, because profiling mode cannot be confirmed.
             dumpCPData = false;
-            if (Program.PastState == Program.CPFStates.anchor)
+            if (enteredFrom == Program.CPFStates.anchor)
                 return Program.CPFStates.deAnchor;
             else
                 return Program.CPFStates.ascend;

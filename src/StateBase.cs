@@ -9,6 +9,8 @@ namespace abstractState
   /// </summary>
   public abstract class StateBase
   {
+    protected const int successState = 1;
+
     public readonly StringBuilder stateName = new StringBuilder(32); //string for naming the state for easy human reading of print statements and debugging
 
     public abstract int doStateEntryActions();
