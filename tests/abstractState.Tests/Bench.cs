@@ -28,13 +28,18 @@ sealed class Bench : IDisposable
         WaitUntil(() => File.Exists(Path.Combine(Dir, "COM1")) && File.Exists(Pc), 10);
     }
 
-    /// <summary>Starts a program in the folder, its output lines collected in <paramref name="output"/>.</summary>
+    /// <summary>
+    /// Starts a program in the folder, the lines it writes collected in <paramref name="output"/>.
+    /// </summary>
     public Process Run(string file, string arguments, StringBuilder output = null)
     {
-        var info = new ProcessStartInfo(file, arguments) { WorkingDirectory = Dir, RedirectStandardOutput = true };
+        var info = new ProcessStartInfo(file, arguments) { WorkingDirectory = Dir, RedirectStandardOutput = true, RedirectStandardError = true };
         var process = Process.Start(info);
-        process.OutputDataReceived += (_, e) => { if (output != null) lock (output) output.AppendLine(e.Data); };
+        DataReceivedEventHandler collect = (_, e) => { if (output != null) lock (output) output.AppendLine(e.Data); };
+        process.OutputDataReceived += collect;
+        process.ErrorDataReceived += collect;
         process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
         return process;
     }
 
@@ -86,6 +91,7 @@ static class InProcessFloat
     static readonly Lazy<Bench> bench = new Lazy<Bench>(() =>
     {
         var bench = new Bench();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => bench.Dispose();
         bench.StartReading();
         Directory.SetCurrentDirectory(bench.Dir);
         new Thread(Program.Main) { IsBackground = true }.Start();

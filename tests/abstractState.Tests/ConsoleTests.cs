@@ -34,8 +34,11 @@ public class ConsoleTests
         }
     }
 
-    /// <summary>Uploads the data from the card with uploadDataFile to rx -c on the PC's end, and returns what rx received.</summary>
-    static byte[] Upload(byte[] data, string name)
+    /// <summary>
+    /// Uploads the data from the card with uploadDataFile to rx on the PC's end (with -c it asks for
+    /// CRC-16, without for the checksum), and returns what rx received.
+    /// </summary>
+    static byte[] Upload(byte[] data, string name, string rxOptions = "-c")
     {
         var bench = InProcessFloat.Bench;
         var file = Path.Combine(bench.Dir, "SD", name);
@@ -43,7 +46,7 @@ public class ConsoleTests
         bench.StopReading();
         try
         {
-            var rx = bench.Run("sh", "-c \"exec rx -c received-" + name + " < pc > pc\"");
+            var rx = bench.Run("sh", "-c \"exec rx " + rxOptions + " received-" + name + " < pc > pc\"");
             BTConsole.uploadDataFile(new StringBuilder(file));
             Assert.True(rx.WaitForExit(30000));
             Assert.Equal(0, rx.ExitCode);
@@ -63,12 +66,14 @@ public class ConsoleTests
         Assert.All(received[data.Length..], b => Assert.Equal(0x1A, b));
     }
 
-    [Fact]
-    public void FileUnder512KBArrivesWhole()
+    [Theory]
+    [InlineData("-c")]
+    [InlineData("")]
+    public void FileUnder512KBArrivesWhole(string rxOptions)
     {
         var data = new byte[100000];
         new Random(1).NextBytes(data);
-        AssertReceived(data, Upload(data, "whole.bin"));
+        AssertReceived(data, Upload(data, "whole" + rxOptions + ".bin", rxOptions));
     }
 
     [Fact]
