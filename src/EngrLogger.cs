@@ -21,6 +21,7 @@ namespace abstractState
         private static StringBuilder sbPrefix = new StringBuilder(4 * 1024);
         private static Object loggerLock = new Object();
         private static byte[] writeArray = new byte[4 * 1024];
+        private static byte[] lineEnd = UTF8Encoding.UTF8.GetBytes("\r\n");
         private static char token = '\t';
         private static bool fileOpen = false;
         private static bool SDMounted = false;
@@ -379,7 +380,7 @@ namespace abstractState
                     Array.Copy(UTF8Encoding.UTF8.GetBytes(sbWrite.ToString()), writeArray, sbWrite.Length);
                     logFile.Write(writeArray, 0, sbWrite.Length);
                     // Each row on the card is one line; the console and debug output get their own line ends.
-                    logFile.Write(UTF8Encoding.UTF8.GetBytes("\r\n"), 0, 2);
+                    logFile.Write(lineEnd, 0, lineEnd.Length);
                     // The firmware never closes the log, so each row is flushed to the card as it is written.
                     logFile.Flush();
                 }
