@@ -3,7 +3,8 @@ using System;
 namespace abstractState
 {
     /// <summary>
-    /// Follows the ascend table upward until pressure drops below 1.5, then returns to initProfile.
+    /// Follows the ascend table upward until pressure drops below 1.5 or its last row is passed, then
+    /// returns to initProfile.
     /// </summary>
     public class Ascend : Profile
      {
@@ -76,9 +77,10 @@ namespace abstractState
                 SV.PressureTableNum++;
             }
 
-            if (checkParkConditions())
+            // Past the table's last row the ascend is over.
+            if (SV.PressureTableNum < Mission.ascendTable.Length && checkParkConditions())
                 return Program.CPFStates.park;
-            else if (SV.Pressure < 1.5)
+            else if (SV.Pressure < 1.5 || SV.PressureTableNum >= Mission.ascendTable.Length)
             {
                 if (configFile.CPMode)
                 {
@@ -131,12 +133,10 @@ namespace abstractState
         static int skipDeepStations()
         {
             // The loop runs at most once per table row. Each match advances the index, so every
-            // pass tests the next row.
+            // pass tests the next row; the last row is never skipped.
             for (int i = 0; i < Mission.ascendTable.Length; i++)
             {
-                // SV.PressureTableNum can reach ascendTable.Length here if every row is deeper
-                // than the current pressure.
-                if (SV.Pressure < Mission.ascendTable[SV.PressureTableNum].pressure)
+                if (SV.PressureTableNum < Mission.ascendTable.Length - 1 && SV.Pressure < Mission.ascendTable[SV.PressureTableNum].pressure)
                 {
                     sbTemp.Clear();
                     sbTemp.Append("Skipping ascend table depth = ");

@@ -98,12 +98,13 @@ namespace abstractState
             qS.state = Program.CurrentState;
             qS.qRecordType = StructQueue.QRecordType.BTConsole;
 
-            // Copies sbWaiting.Length bytes, which matches the UTF-8 byte count only for ASCII
-            // text. The tail of byteArray is not cleared, so bytes left over from a longer earlier
-            // message stay in the record.
-            Array.Copy(UTF8Encoding.UTF8.GetBytes(sbWaiting.ToString()), qS.byteArray, sbWaiting.Length);
+            // The record's bytes are shared with the receive handler, so they are cleared, filled
+            // and queued under BTLock, as the handler does. Copies sbWaiting.Length bytes, which
+            // matches the UTF-8 byte count only for ASCII text.
             lock (BTLock)
             {
+                Array.Clear(qS.byteArray, 0, qS.byteArray.Length);
+                Array.Copy(UTF8Encoding.UTF8.GetBytes(sbWaiting.ToString()), qS.byteArray, sbWaiting.Length);
                 Program.sQueue.Enqueue(qS);
             }
             // Blocks the calling thread for 30 seconds so the operator can start the receiver on
@@ -122,9 +123,10 @@ namespace abstractState
                 uploadFile.Read(DataArray, 0, uploadFileLength);
 
                 SendLine(sbDoneWaitingWhole);
-                Array.Copy(UTF8Encoding.UTF8.GetBytes(sbDoneWaitingWhole.ToString()), qS.byteArray, sbDoneWaitingWhole.Length);
                 lock (BTLock)
                 {
+                    Array.Clear(qS.byteArray, 0, qS.byteArray.Length);
+                    Array.Copy(UTF8Encoding.UTF8.GetBytes(sbDoneWaitingWhole.ToString()), qS.byteArray, sbDoneWaitingWhole.Length);
                     Program.sQueue.Enqueue(qS);
                 }
                 SendFileWhole();
@@ -132,9 +134,10 @@ namespace abstractState
             else
             {
                 SendLine(sbDoneWaitingPieces);
-                Array.Copy(UTF8Encoding.UTF8.GetBytes(sbDoneWaitingPieces.ToString()), qS.byteArray, sbDoneWaitingPieces.Length);
                 lock (BTLock)
                 {
+                    Array.Clear(qS.byteArray, 0, qS.byteArray.Length);
+                    Array.Copy(UTF8Encoding.UTF8.GetBytes(sbDoneWaitingPieces.ToString()), qS.byteArray, sbDoneWaitingPieces.Length);
                     Program.sQueue.Enqueue(qS);
                 }
                 SendFilePieces();
@@ -152,17 +155,20 @@ namespace abstractState
         /// </summary>
         public static void SendLine(StringBuilder sbLineToSend)
         {
-            if (BTSend)
+            lock (BTLock)
             {
-                sbTemp.Clear();
-                sbTemp.Append(sbLineToSend);
-                sbTemp.Append('\r');
-                sbTemp.Append('\n');
-                // Clearing is required because the write length comes from the first zero byte,
-                // and leftovers from a longer earlier line would otherwise be sent.
-                Array.Clear(byteTemp, 0, byteTemp.Length);
-                Array.Copy(UTF8Encoding.UTF8.GetBytes(sbTemp.ToString()), byteTemp, sbTemp.Length);
-                consolePort.Write(byteTemp, 0, Array.IndexOf(byteTemp, (byte)0));
+                if (BTSend)
+                {
+                    sbTemp.Clear();
+                    sbTemp.Append(sbLineToSend);
+                    sbTemp.Append('\r');
+                    sbTemp.Append('\n');
+                    // Clearing is required because the write length comes from the first zero byte,
+                    // and leftovers from a longer earlier line would otherwise be sent.
+                    Array.Clear(byteTemp, 0, byteTemp.Length);
+                    Array.Copy(UTF8Encoding.UTF8.GetBytes(sbTemp.ToString()), byteTemp, sbTemp.Length);
+                    consolePort.Write(byteTemp, 0, Array.IndexOf(byteTemp, (byte)0));
+                }
             }
         }
 
@@ -177,10 +183,11 @@ namespace abstractState
         /// </summary>
         private static void consolePortDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            // The read buffer holds 64 bytes, so more than 64 pending bytes makes Read throw. The
-            // catch only prints, and the loop still walks consolePortBytesToRead entries of stale
-            // buffer contents.
+            // The read buffer starts at 64 bytes and grows to hold every pending byte, so one read
+            // takes them all; the event is raised again only when new bytes arrive.
             consolePortBytesToRead = consolePort.BytesToRead;
+            if (consolePortBytesToRead > consolePortReadBytes.Length)
+                consolePortReadBytes = new byte[consolePortBytesToRead];
             try
             {
                 consolePort.Read(consolePortReadBytes, 0, consolePortBytesToRead);
@@ -203,21 +210,23 @@ namespace abstractState
                 {
                     if (consolePortInBytes[consolePortInBytesIndex] == ETX)
                     {
-                        Array.Clear(qS.byteArray, 0, qS.byteArray.Length);
-                        // Copies STX and the payload but not the ETX. For example "$GETDIR\n"
-                        // queues the 7 bytes "$GETDIR".
-                        Array.Copy(consolePortInBytes, qS.byteArray, consolePortInBytesIndex);
-                        qS.timeStamp = DateTime.Now;
-                        qS.state = Program.CurrentState;
-                        qS.qRecordType = StructQueue.QRecordType.BTConsole;
-                        lock (consoleLock)
+                        // The record and sbTemp are shared with uploadDataFile and SendLine, which
+                        // take the same lock.
+                        lock (BTLock)
                         {
+                            Array.Clear(qS.byteArray, 0, qS.byteArray.Length);
+                            // Copies STX and the payload but not the ETX. For example "$GETDIR\n"
+                            // queues the 7 bytes "$GETDIR".
+                            Array.Copy(consolePortInBytes, qS.byteArray, consolePortInBytesIndex);
+                            qS.timeStamp = DateTime.Now;
+                            qS.state = Program.CurrentState;
+                            qS.qRecordType = StructQueue.QRecordType.BTConsole;
                             Program.sQueue.Enqueue(qS);
-                        }
 
-                        sbTemp.Clear();
-                        sbTemp.Append(UTF8Encoding.UTF8.GetChars(consolePortInBytes));
-                        Debug.Print(sbTemp.ToString());
+                            sbTemp.Clear();
+                            sbTemp.Append(UTF8Encoding.UTF8.GetChars(consolePortInBytes));
+                            Debug.Print(sbTemp.ToString());
+                        }
                         consolePortInBytesIndex = 0;
                         messageNum++;
                         Array.Clear(consolePortInBytes, 0, consolePortInBytes.Length);

@@ -106,7 +106,7 @@ namespace abstractState
     #region private methods
     static private int sendCRLFWait()
     {
-
+      SBE41.sendCRLF();
       if (SBE41.waitForResponse(SBE41.commands.crlf))
       {
         sbTemp.Clear();
@@ -128,6 +128,7 @@ namespace abstractState
 
     static private int sendDDWait()
     {
+      SBE41.dd();
       if (SBE41.waitForResponse(SBE41.commands.dd))
       {
         sbTemp.Clear();

@@ -394,12 +394,10 @@ namespace abstractState
                 }
                 #endregion
                 BTConsole.SendLine(sbWrite);
+                sbWrite.Replace('\r', ' ');
+                sbWrite.Replace('\n', ' ');
+                Debug.Print(sbWrite.ToString());
             }
-            // Runs outside the lock, so a concurrent writer may change sbWrite before it is
-            // printed.
-            sbWrite.Replace('\r', ' ');
-            sbWrite.Replace('\n', ' ');
-            Debug.Print(sbWrite.ToString());
         }
 
         private static void printVolInfo()
@@ -532,15 +530,17 @@ namespace abstractState
         }
 
         /// <summary>
-        /// Uses the shared sbTemp, so it must not be called while sbTemp holds another caller's
-        /// text.
+        /// Uses the shared sbTemp under the logger's lock, as writeToColumns does.
         /// </summary>
         public static void quickWTC(string message)
         {
-            sbTemp.Clear();
-            sbTemp.Append(message);
-            writeToColumns(sbTemp);
-            sbTemp.Clear();
+            lock (loggerLock)
+            {
+                sbTemp.Clear();
+                sbTemp.Append(message);
+                writeToColumns(sbTemp);
+                sbTemp.Clear();
+            }
         }
     }
 

@@ -189,9 +189,8 @@ namespace abstractState
       FullMission fmTemp = (FullMission)Microsoft.SPOT.Reflection.Deserialize(stream, typeof(FullMission));
       missionFile.Close();
       recoveryMode = fmTemp.recoveryMode;
-      // Only minutes and seconds are kept, so any hours or days in the stored period are dropped;
-      // 1h05m becomes 5 minutes.
-      parkSamplePeriod = new TimeSpan(0, fmTemp.samplePeriod.Minutes, fmTemp.samplePeriod.Seconds);
+      // Hours, minutes and seconds are kept, as for the park times; days are dropped.
+      parkSamplePeriod = new TimeSpan(fmTemp.samplePeriod.Hours, fmTemp.samplePeriod.Minutes, fmTemp.samplePeriod.Seconds);
 
       descendTable = new PressureTable[fmTemp.descendTable.Length];
       for (int i = 0; i < fmTemp.descendTable.Length; i++)

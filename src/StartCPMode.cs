@@ -175,6 +175,7 @@ namespace abstractState
         /// </summary>
         static int sendCRLFWait()
         {
+            SBE41.sendCRLF();
             if (SBE41.waitForResponse(SBE41.commands.crlf))
             {
                 sbTemp.Clear();
@@ -196,6 +197,7 @@ namespace abstractState
         /// </summary>
         static int sendStartProfileWait()
         {
+            SBE41.startProfile();
             if (SBE41.waitForResponse(SBE41.commands.startProfile))
             {
                 sbTemp.Clear();

@@ -101,8 +101,8 @@ namespace abstractState
       }
       else if (returnVal == -1)
       {
-        // Every handleErrors shown here returns returnVal unchanged, so an error leaves the action
-        // at -1 and no case in the switch matches it.
+        // Most handleErrors return returnVal unchanged, which leaves the action at -1 with no case
+        // in the switch; SurfaceOps, whose steps alone return -1, repeats the step that failed.
         return Program.cpfState[(int)Program.CurrentState].handleErrors(returnVal, currentAction);
       }
       else

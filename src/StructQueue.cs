@@ -64,20 +64,22 @@ namespace abstractState
         public void Enqueue(qStruct inStruct)
         {
 
-            // No lock is taken here; callers lock on their own objects, which are not shared
-            // between classes.
-            if (count >= qDepth)
+            // Records are queued and taken off on different threads, so both hold StructQueueLock.
+            lock (StructQueueLock)
             {
-                return;
+                if (count >= qDepth)
+                {
+                    return;
+                }
+                queue[head].qRecordType = inStruct.qRecordType;
+                queue[head].timeStamp = inStruct.timeStamp;
+                queue[head].state = inStruct.state;
+                queue[head].errorCode = inStruct.errorCode;
+                queue[head].returnCode = inStruct.returnCode;
+                Array.Copy(inStruct.byteArray, queue[head].byteArray, inStruct.byteArray.Length);
+                head = (head + 1) % qDepth;
+                count++;
             }
-            queue[head].qRecordType = inStruct.qRecordType;
-            queue[head].timeStamp = inStruct.timeStamp;
-            queue[head].state = inStruct.state;
-            queue[head].errorCode = inStruct.errorCode;
-            queue[head].returnCode = inStruct.returnCode;
-            Array.Copy(inStruct.byteArray, queue[head].byteArray, inStruct.byteArray.Length);
-            head = (head + 1) % qDepth;
-            count++;
         }
 
         /// <summary>
@@ -86,14 +88,17 @@ namespace abstractState
         /// </summary>
         public qStruct Dequeue()
         {
-            if (count == 0)
+            lock (StructQueueLock)
             {
-                throw (new System.InvalidOperationException("Queue is empty"));
+                if (count == 0)
+                {
+                    throw (new System.InvalidOperationException("Queue is empty"));
+                }
+                returnStruct = queue[tail];
+                tail = (tail + 1) % qDepth;
+                count--;
+                return returnStruct;
             }
-            returnStruct = queue[tail];
-            tail = (tail + 1) % qDepth;
-            count--;
-            return returnStruct;
         }
 
         public enum QRecordType

@@ -67,11 +67,11 @@ namespace abstractState
           ActionReturn = sendSBDI();
           break;
 
-        // Starting over after the last action is undone by checkReturn below, because ActionReturn
-        // still holds the previous step's value of 6. The state then stays on lastAction until an
-        // event or the timeout.
+        // After the last action the sequence starts over; ActionReturn still holds the previous
+        // step's 6, so it is cleared for checkReturn below to keep sendSBDD2.
         case Action.lastAction:
           currentAction = Action.sendSBDD2;
+          ActionReturn = 0;
           break;
       }
 
@@ -126,9 +126,12 @@ namespace abstractState
       return 1; 
     }
 
+    /// <summary>
+    /// A modem or GPS step that fails is tried again on the next pass.
+    /// </summary>
     public override int handleErrors(int returnVal, int currentAction)
     {
-      return returnVal;
+      return currentAction;
     }
 
 

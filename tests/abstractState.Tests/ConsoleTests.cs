@@ -26,6 +26,10 @@ public class ConsoleTests
             var log = Directory.GetFiles(Path.Combine(bench.Dir, "SD")).Single();
             Bench.WaitUntil(() => bench.Console.Contains("File ID = 9 File Name = " + log + "  Creation Date = "), 10);
             Assert.Contains("Processing GETDIR Console message", bench.Console);
+
+            // More bytes at once than the console's 64-byte read buffer.
+            bench.Type(new string('x', 100) + "$GETDIR\n");
+            Bench.WaitUntil(() => bench.Console.Split("File ID = 9 ").Length == 3, 10);
             Assert.False(firmware.HasExited);
         }
         finally

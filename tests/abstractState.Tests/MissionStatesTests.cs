@@ -14,15 +14,17 @@ public class MissionStatesTests
     /// <summary>
     /// From "AB Set Slow", on the hold-at-8 mission with its holds cut to 5 s, sets SV.Pressure from
     /// the float's state every 100 ms and records each state entered, until the float is back in
-    /// "AB Set Slow" after the given number of profiles.
+    /// "AB Set Slow" after the given number of profiles. <paramref name="mission"/> may change the
+    /// mission first.
     /// </summary>
-    static List<(Program.CPFStates state, DateTime at)> Run(int profiles, Func<Program.CPFStates, double, double> pressure)
+    static List<(Program.CPFStates state, DateTime at)> Run(int profiles, Func<Program.CPFStates, double, double> pressure, Action mission = null)
     {
         _ = InProcessFloat.Bench;
         Bench.WaitUntil(() => Program.CurrentState == Program.CPFStates.ABRetractSlow, 60);
         Mission.createMission(Mission.Missions.mission60mHold8);
         Mission.descendTable[0].parkTime = hold;
         Mission.ascendTable[14].parkTime = hold;
+        mission?.Invoke();
         var states = new List<(Program.CPFStates state, DateTime at)>();
         var end = DateTime.Now.AddSeconds(90 * profiles);
         try
@@ -89,13 +91,31 @@ public class MissionStatesTests
     [Fact]
     public void StateWhosePassThrowsGoesToTheStateItsTimeoutActionNames()
     {
-        // Above every row of the ascend table, Ascend's index runs past the table and its first pass
-        // throws at once, so DeAnchor, which only ever leads to Ascend, is seen to lead to the Init
-        // Profile that Ascend's doTimeoutAction names.
-        var states = Run(1, (state, pressure) => state == startCPMode ? -1 : Profile(state, pressure));
+        // With the ascend table emptied in Start CP Mode, Ascend's first pass throws at once, at
+        // 40 dbar, and the float goes on to the Init Profile that Ascend's doTimeoutAction names.
+        var states = Run(1, (state, pressure) =>
+        {
+            if (state == startCPMode)
+                Mission.ascendTable = new PressureTable[0];
+            return Profile(state, pressure);
+        });
 
         Assert.Equal(new[] { startCPMode, deAnchor, initProfile, surfaceOpsSetBellows },
-            states.Skip(3).Take(4).Select(s => s.state));
+            states.Skip(3).Select(s => s.state).Where(state => state != ascend).Take(4));
+        var log = StartTests.ReadLog();
+        var entry = Array.FindLastIndex(log, line => line.EndsWith("\tInit Profile\tState Entry"));
+        Assert.EndsWith("\tAscend\tState Entry", log[entry - 1]);
+    }
+
+    [Fact]
+    public void AscendPastItsTablesLastRowLeavesNormallyForInitProfile()
+    {
+        // The table ends at 6 dbar, above the surface.
+        Run(1, Profile, () => Mission.ascendTable = Mission.ascendTable[..^3]);
+
+        var log = StartTests.ReadLog();
+        var entry = Array.FindLastIndex(log, line => line.EndsWith("\tInit Profile\tState Entry"));
+        Assert.EndsWith("\tAscend\tNormal state exit", log[entry - 1]);
     }
 
     [Fact]
