@@ -178,17 +178,17 @@ namespace abstractState
         protected static bool checkParkConditions()
         {
             // A zero park time means the station has no hold at all.
-            if (!((TimeSpan)(getParkTime()) == TimeSpan.Zero))
+            if (getParkTime() != TimeSpan.Zero)
             {
-                if (((double)SV.Pressure >= ((double)PressureSetPoint - BuoyancyControl.IB)) && ((double)SV.Pressure <= ((double)PressureSetPoint + BuoyancyControl.IB)))
+                if (SV.Pressure >= PressureSetPoint - BuoyancyControl.IB && SV.Pressure <= PressureSetPoint + BuoyancyControl.IB)
                 {
-                    return ((bool)(true));
+                    return true;
                 }
                 else
-                    return ((bool)(false));
+                    return false;
             }
             else
-                return ((bool)(false));
+                return false;
         }
     }
 }

@@ -118,7 +118,7 @@ namespace abstractState
                 try
                 {
                     //Set Execution Constraint to catch when code is hung in a state.
-                    ExecutionConstraint.Install((Int32)cpfState[(int)CurrentState].ECTimeout, 0); 
+                    ExecutionConstraint.Install(cpfState[(int)CurrentState].ECTimeout, 0); 
                     Debug.Print("Current state num = "+((int)CurrentState)+" "+cpfState[(int)CurrentState].stateName);
                     do
                     {

@@ -79,9 +79,9 @@ namespace abstractState
         sx2 = 0;
         for (filterI = 0; filterI < numCoef; filterI++)
         {
-          velFilterDelayLine[filterI] = (double)pressureSample; //HACK to fill up the first values of the array to account for the convolution window
-          x1DelayLine[filterI] = (double)pressureSample;
-          x2DelayLine[filterI] = (double)pressureSample * (double)pressureSample ;
+          velFilterDelayLine[filterI] = pressureSample; //HACK to fill up the first values of the array to account for the convolution window
+          x1DelayLine[filterI] = pressureSample;
+          x2DelayLine[filterI] = pressureSample * pressureSample;
 
           sx1 = sx1 + x1DelayLine[filterI];
           sx2 = sx2 + x2DelayLine[filterI];
@@ -116,7 +116,7 @@ namespace abstractState
       {
         for (filterI = 0; filterI < numCoef; filterI++)
         {
-          accFilterDelayLine[filterI] = (double)SBE41LPFResults.LPFVel; //HACK to fill up the first values of the array to account for the convolution window
+          accFilterDelayLine[filterI] = SBE41LPFResults.LPFVel; //HACK to fill up the first values of the array to account for the convolution window
           initializeFilter = false;
         }
       }
@@ -131,8 +131,8 @@ namespace abstractState
 
       SBE41LPFResults.LPFAcc = accum / dt;
 
-      x1 = (double)pressureSample;
-      x2 = (double)x1 * (double)x1;
+      x1 = pressureSample;
+      x2 = x1 * x1;
 
       // Running window sums: add the newest value and remove the one leaving, giving sums over the
       // last numCoef samples with no per-call loop.
@@ -143,7 +143,7 @@ namespace abstractState
 
       // Sample variance over the window: (n*sum(x^2) - (sum x)^2) / (n(n-1)). With n = 7 and
       // samples all equal to 5 it gives (7*175 - 35^2)/42 = 0.
-      pressureVariance = ((double)numCoef * sx2 - sx1 * sx1) / ((double)numCoef * ((double)numCoef - 1));
+      pressureVariance = (numCoef * sx2 - sx1 * sx1) / (numCoef * (numCoef - 1));
 
 
       SBE41LPFResults.pressureAverage = pressureAverage;
