@@ -123,9 +123,9 @@ namespace abstractState
             {
                 Elmo.retractBellows(5000);
             }
-            // Always returns 1, so checkReturn keeps the action at setBellows and the state leaves
+            // Always returns setBellows, so checkReturn keeps that action and the state leaves
             // only through checkEvents or the watchdog.
-            return 1;
+            return (int)Action.setBellows;
         }
     }
 }

@@ -113,7 +113,7 @@ namespace abstractState
         sbTemp.Append("Got CR/LF response, sending dd");
         EngrLogger.writeToColumns(sbTemp);
 
-        return 2;
+        return (int)Action.sendDD;
       }
       else
       {
@@ -121,8 +121,8 @@ namespace abstractState
         sbTemp.Append("Didn't get CR/LF response, exiting dumpCPData");
         EngrLogger.writeToColumns(sbTemp);
 
-        // Returning 3 jumps past sendDD to the timer restart.
-        return 3;
+        // Returning restartCommandTimer jumps past sendDD to the timer restart.
+        return (int)Action.restartCommandTimer;
       }
     }
 
@@ -136,7 +136,7 @@ namespace abstractState
         EngrLogger.writeToColumns(sbTemp);
 
         // Both outcomes go on to restartCommandTimer, so a failed dd still ends the dump normally.
-        return 3;
+        return (int)Action.restartCommandTimer;
       }
       else
       {
@@ -144,7 +144,7 @@ namespace abstractState
         sbTemp.Append("Didn't get dd response, restarting command timer");
         EngrLogger.writeToColumns(sbTemp);
 
-        return 3;
+        return (int)Action.restartCommandTimer;
       }
     }
 
@@ -155,7 +155,7 @@ namespace abstractState
       SBE41.stopSBE41Timer = false;
       // 500 ms before the first resend, then every 3000 ms, matching SBE41SamplePeriod.
       SBE41.restartTimer(500, 3000);//resend the command at period, but with a wait here first
-      return 4;
+      return (int)Action.lastAction;
     }
 
     #endregion

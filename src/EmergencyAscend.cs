@@ -15,7 +15,7 @@ namespace abstractState
             inflateBellows = 1,
             wait,
             lastAction,
-            size = 3
+            size = lastAction
         }
 
         public EmergencyAscend(string name)
@@ -97,10 +97,10 @@ namespace abstractState
 
         private static int moveBellowsToEAPosition()
         {
-            // A result of 1 becomes 2; every other result, including 0, is returned unchanged.
+            // A result of 1 becomes wait; every other result, including 0, is returned unchanged.
             int retval = Elmo.moveBellowsToPosition(68.9, 30000, 1d);
             if (retval == 1)
-                return 2;
+                return (int)Action.wait;
             else if (retval == 0)
                 return 0;
             else
@@ -109,7 +109,7 @@ namespace abstractState
 
         private static int wait()
         {
-            return 2;
+            return (int)Action.wait;
         }
     }
 }

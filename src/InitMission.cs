@@ -13,7 +13,7 @@ namespace abstractState
 
     /// <summary>
     /// A single static counter shared by both bellows steps; each step resets it to 0 when it
-    /// returns 2.
+    /// returns moveBellowsInsideLimits.
     /// </summary>
     static int callCount = 0; // used to check if a methos has been called multiple times
 
@@ -123,7 +123,7 @@ namespace abstractState
       if (callCount > 3)
       {
         callCount = 0;
-        return 2;
+        return (int)Action.moveBellowsInsideLimits;
       }
       else
       {
@@ -139,35 +139,35 @@ namespace abstractState
       if (callCount > 3)
       {
         callCount = 0;
-        return 2;
+        return (int)Action.moveBellowsInsideLimits;
       }
 
       Elmo.stopMotor();
 
       EngrLogger.quickWTC("Bellows inside limits");
 
-      return 3;
+      return (int)Action.sendSBE41_DS;
     }
 
     static private int sendSBE41_DS()
     {
       EngrLogger.quickWTC("Sending SBE41 ds command.");
       SBE41.sendDS();
-      return 4;
+      return (int)Action.sendOptodeGetAll;
     }
 
     static private int sendOptodeGetAll()
     {
       EngrLogger.quickWTC("Sending Optode GetALL command.");
       Optode.getAll();
-      return 5;
+      return (int)Action.initFLBB;
     }
 
     static private int initFLBB()
     {
       EngrLogger.quickWTC("Initializing FLBB.");
       FLBB.init();
-      return 6;
+      return (int)Action.lastAction;
     }
     #endregion
 

@@ -93,7 +93,7 @@ namespace abstractState
       // sends to the pre-mission delay.
       Program.ProfileNumber++;
       
-      return 2;
+      return (int)Action.lastAction;
     }
 
 

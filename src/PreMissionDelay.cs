@@ -39,7 +39,7 @@ namespace abstractState
       {
 
         case Action.wait:
-          // wait returns 1, which is the wait action itself, so the state keeps waiting until
+          // wait returns the wait action itself, so the state keeps waiting until
           // SurfaceOpsGo or the timeout.
           ActionReturn = wait();
           break;
@@ -90,7 +90,7 @@ namespace abstractState
     #region private methods
     static private int wait()
     {
-      return 1;
+      return (int)Action.wait;
     }
 
 

@@ -68,7 +68,7 @@ namespace abstractState
           break;
 
         // After the last action the sequence starts over; ActionReturn still holds the previous
-        // step's 6, so it is cleared for checkReturn below to keep sendSBDD2.
+        // step's lastAction, so it is cleared for checkReturn below to keep sendSBDD2.
         case Action.lastAction:
           currentAction = Action.sendSBDD2;
           ActionReturn = 0;
@@ -138,14 +138,14 @@ namespace abstractState
     #region private methods
     static private int sendSBDD2()
     {
-      if (IModem.sendSBDD2() > 0) return 2;
+      if (IModem.sendSBDD2() > 0) return (int)Action.readGpsI2C;
 
       else return -1;
     }
 
     static private int readGPSI2C()
     {
-      if (EVK7GPS.readI2C() > 0) return 3;
+      if (EVK7GPS.readI2C() > 0) return (int)Action.sendCSQ;
       else return -1;
     }
 
@@ -154,7 +154,7 @@ namespace abstractState
     {
       if (IModem.sendCSQ() > 0)
       {
-        return 4;
+        return (int)Action.loadSBDWT;
       }
       else return -1;
     }
@@ -163,7 +163,7 @@ namespace abstractState
     {
       if (IModem.loadSBDWT() > 0)
       {
-        return 5;
+        return (int)Action.sendSBDI;
       }
       else return -1;
     }
@@ -172,7 +172,7 @@ namespace abstractState
     {
       if (IModem.sendSBDI() > 0)
       {
-        return 6;
+        return (int)Action.lastAction;
       }
       else return -1;
     }

@@ -94,9 +94,9 @@ namespace abstractState
     #region private methods
     static private int surfaceOpsSetBellows()
     {
-      // Returns 2 at once, ending the state on its first pass.
+      // Returns lastAction at once, ending the state on its first pass.
       EngrLogger.quickWTC("Pretned bellows inside limits");
-      return 2;
+      return (int)Action.lastAction;
 
     }
 
