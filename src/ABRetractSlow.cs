@@ -66,7 +66,7 @@ namespace abstractState
         {
             // One low reading zeroes the count, so three consecutive readings are needed. With the
             // main loop's 750 ms sleep that is about 2.25 s of sustained pressure.
-            if ((SV.Pressure >= 0.2))
+            if ((SV.Pressure >= configFile.ABPressureThreshold))
                 ABRetractThresholdCount++;
             else
                 ABRetractThresholdCount = 0;
@@ -121,7 +121,7 @@ namespace abstractState
             // while a move is already running.
             if (!Elmo.retracting)
             {
-                Elmo.retractBellows(5000);
+                Elmo.retractBellows(configFile.ABRetractJV);
             }
             // Always returns setBellows, so checkReturn keeps that action and the state leaves
             // only through checkEvents or the watchdog.

@@ -114,8 +114,8 @@ namespace abstractState
                 StateBase.basicStateExit(false);
             }
             // Every exit stops the timer and clears the flag, so they cannot end the next anchor.
-            InstrumentHandler.instrumentTimer.Change(1, -1);
-            anchorTimer.Change(-1, -1);
+            InstrumentHandler.instrumentTimer.Change(1, Timeout.Infinite);
+            anchorTimer.Change(Timeout.Infinite, Timeout.Infinite);
             anchorPeriodExpired = false;
             return successState;
         }
@@ -126,8 +126,8 @@ namespace abstractState
         ///</summary>
         public override Program.CPFStates doTimeoutAction()
         {
-            InstrumentHandler.instrumentTimer.Change(1, -1);
-            anchorTimer.Change(-1, -1);
+            InstrumentHandler.instrumentTimer.Change(1, Timeout.Infinite);
+            anchorTimer.Change(Timeout.Infinite, Timeout.Infinite);
             anchorPeriodExpired = false;
             return Program.CPFStates.startCPMode;
         }
@@ -187,7 +187,7 @@ namespace abstractState
         {
             // A pressure increase of 5 or more since entry means the float is still sinking, so it
             // is not anchored.
-            if ((SV.Pressure - initialAnchorPressure) >= 5)
+            if ((SV.Pressure - initialAnchorPressure) >= configFile.exitAnchorPressureThreshold)
                 return true;
             else
                 return false;

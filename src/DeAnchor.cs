@@ -106,7 +106,7 @@ namespace abstractState
         ///</summary>
         static int startExtendBellows()
         {
-            Elmo.extendBellows(10000);
+            Elmo.extendBellows(configFile.deanchorJV);
             return (int)Action.wait;
         }
 

@@ -153,8 +153,8 @@ namespace abstractState
       SBE41.sendCRLF();
       Thread.Sleep(1000);
       SBE41.stopSBE41Timer = false;
-      // 500 ms before the first resend, then every 3000 ms, matching SBE41SamplePeriod.
-      SBE41.restartTimer(500, 3000);//resend the command at period, but with a wait here first
+      // 500 ms before the first resend, then every SBE41SamplePeriod ms.
+      SBE41.restartTimer(500, configFile.SBE41SamplePeriod);//resend the command at period, but with a wait here first
       return (int)Action.lastAction;
     }
 

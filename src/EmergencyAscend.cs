@@ -98,7 +98,7 @@ namespace abstractState
         private static int moveBellowsToEAPosition()
         {
             // A result of 1 becomes wait; every other result, including 0, is returned unchanged.
-            int retval = Elmo.moveBellowsToPosition(68.9, 30000, 1d);
+            int retval = Elmo.moveBellowsToPosition(configFile.bellowsEAPosition, configFile.EAJV, 1d);
             if (retval == 1)
                 return (int)Action.wait;
             else if (retval == 0)

@@ -32,7 +32,7 @@ namespace abstractState
             this.ECTimeout = 1200000;
             // The constructor stops the shared instrument timer, which has been running since type
             // initialisation.
-            InstrumentHandler.instrumentTimer.Change(-1, -1);
+            InstrumentHandler.instrumentTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         ///<summary>
@@ -107,8 +107,8 @@ namespace abstractState
             }
             // A due time of 1 with an infinite period fires one more sample and then stops
             // periodic sampling.
-            InstrumentHandler.instrumentTimer.Change(1, -1);
-            parkTimer.Change(-1, -1);
+            InstrumentHandler.instrumentTimer.Change(1, Timeout.Infinite);
+            parkTimer.Change(Timeout.Infinite, Timeout.Infinite);
             parkPeriodExpired = false;
             return successState;
         }
@@ -128,8 +128,8 @@ namespace abstractState
         public override Program.CPFStates doTimeoutAction()
         {
             // This repeats the cleanup already done by doExitActions(true).
-            InstrumentHandler.instrumentTimer.Change(1, -1);
-            parkTimer.Change(-1, -1);
+            InstrumentHandler.instrumentTimer.Change(1, Timeout.Infinite);
+            parkTimer.Change(Timeout.Infinite, Timeout.Infinite);
             parkPeriodExpired = false;
             parkTimedout = true;
             return findNextState();

@@ -231,7 +231,7 @@ namespace abstractState
             // watchdog covers this blocking wait.
             System.Threading.Thread.Sleep(1000);
             SBE41.stopSBE41Timer = false;
-            SBE41.restartTimer(500, 3000);
+            SBE41.restartTimer(500, configFile.SBE41SamplePeriod);
             dumpCPData = false;
             // Returns lastAction, so checkEvents moves on even though CP mode did not start.
             return (int)Action.lastAction;
