@@ -89,7 +89,7 @@ namespace abstractState
             else
             {
                 checkBellowsOilRetreat();
-                if (checkFlaseAnchor())
+                if (checkFalseAnchor())
                 {
                     return Program.CPFStates.descend;
                 }
@@ -183,7 +183,7 @@ namespace abstractState
             }
         }
 
-        static bool checkFlaseAnchor()
+        static bool checkFalseAnchor()
         {
             // A pressure increase of 5 or more since entry means the float is still sinking, so it
             // is not anchored.

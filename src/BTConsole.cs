@@ -23,8 +23,8 @@ namespace abstractState
         public static bool BTSend = true;
 
         private static StringBuilder uploadStartComment = new StringBuilder(128);
-        private static StringBuilder sbFUS = new StringBuilder("File Upload Successful");
-        private static StringBuilder sbFUF = new StringBuilder("File Upload Failed");
+        private static StringBuilder sbUploadSuccessful = new StringBuilder("File Upload Successful");
+        private static StringBuilder sbUploadFailed = new StringBuilder("File Upload Failed");
 
         private static StringBuilder uploadStartPrefix = new StringBuilder(128);
         private static StringBuilder uploadPrefix2 = new StringBuilder(128);
@@ -405,7 +405,7 @@ namespace abstractState
             if (!acknowledged)
                 consolePort.Write(xmCancel, 0, 2);
             consolePort.DataReceived += new SerialDataReceivedEventHandler(consolePortDataReceived);
-            SendLine(acknowledged ? sbFUS : sbFUF);
+            SendLine(acknowledged ? sbUploadSuccessful : sbUploadFailed);
             return acknowledged;
         }
 

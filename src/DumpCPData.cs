@@ -5,7 +5,7 @@ namespace abstractState
 {
   public class DumpCPData : StateBase      
   {
-    static private int dumpCPDataatempts = 0;
+    static private int dumpCPDataAttempts = 0;
 
     private Action currentAction;
 
@@ -81,15 +81,15 @@ namespace abstractState
       if (timedOut)
       {
         StateBase.basicStateExit(true);
-        dumpCPDataatempts = 0; // clear this counter even in timeout case because if timeout in dump happened, something is wrong and likely not related to Firmware transfer.
+        dumpCPDataAttempts = 0; // clear this counter even in timeout case because if timeout in dump happened, something is wrong and likely not related to Firmware transfer.
       }
       else
       {
         StateBase.basicStateExit(false);
-        dumpCPDataatempts = 0;
+        dumpCPDataAttempts = 0;
       }
       // Cleared on every exit path, so the two resets above are redundant.
-      dumpCPDataatempts = 0;
+      dumpCPDataAttempts = 0;
       return 1;
     }
     public override Program.CPFStates doTimeoutAction()

@@ -9,7 +9,6 @@ namespace abstractState
     /// </summary>
     public abstract class Profile : StateBase
     {
-        protected static bool dumpCPData = false;
         
         protected static double m_PressureSetPoint;
         public static double PressureSetPoint

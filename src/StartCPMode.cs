@@ -114,7 +114,7 @@ namespace abstractState
         public override Program.CPFStates doTimeoutAction()
         {
             // A timeout clears the CP data flag, because profiling mode cannot be confirmed.
-            dumpCPData = false;
+            DumpCPData = false;
             if (enteredFrom == Program.CPFStates.anchor)
                 return Program.CPFStates.deAnchor;
             else
@@ -203,9 +203,9 @@ namespace abstractState
                 sbTemp.Clear();
                 sbTemp.Append("Got startprofile response");
                 EngrLogger.writeToColumns(sbTemp);
-                // dumpCPData is set only after startprofile is confirmed; every failure path
+                // DumpCPData is set only after startprofile is confirmed; every failure path
                 // clears it.
-                dumpCPData = true;
+                DumpCPData = true;
                 return (int)Action.lastAction;
             }
             else
@@ -232,7 +232,7 @@ namespace abstractState
             System.Threading.Thread.Sleep(1000);
             SBE41.stopSBE41Timer = false;
             SBE41.restartTimer(500, configFile.SBE41SamplePeriod);
-            dumpCPData = false;
+            DumpCPData = false;
             // Returns lastAction, so checkEvents moves on even though CP mode did not start.
             return (int)Action.lastAction;
         }
