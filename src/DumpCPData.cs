@@ -35,7 +35,7 @@ namespace abstractState
       currentAction = Action.sendCRLF;
       // Runs after basicStateEntry, which would set this back to true.
       SV.CheckStuckPressure = false; // Don't check that the instrument is frozen during a dump
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -60,7 +60,7 @@ namespace abstractState
       }
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
-      return 1;
+      return successState;
     }
 
     public override Program.CPFStates checkEvents()
@@ -90,7 +90,7 @@ namespace abstractState
       }
       // Cleared on every exit path, so the two resets above are redundant.
       dumpCPDataAttempts = 0;
-      return 1;
+      return successState;
     }
     public override Program.CPFStates doTimeoutAction()
     {

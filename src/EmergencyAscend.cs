@@ -34,7 +34,7 @@ namespace abstractState
             // Stuck-pressure checking is turned off for the whole ascent.
             SV.CheckStuckPressure = false;
             SV.SORecoveryMode = true;
-            return 1;
+            return successState;
         }
 
         public override int doStateActions()
@@ -54,7 +54,7 @@ namespace abstractState
             // is cast straight back to Action.
             currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
 
-            return 1;
+            return successState;
         }
 
         public override Program.CPFStates checkEvents()
@@ -82,7 +82,7 @@ namespace abstractState
                 StateBase.basicStateExit(false);
             }
 
-            return 1;
+            return successState;
         }
 
         public override Program.CPFStates doTimeoutAction()

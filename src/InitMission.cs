@@ -44,7 +44,7 @@ namespace abstractState
 
       currentAction =  Action.checkBellowsMovement;
       
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -76,7 +76,7 @@ namespace abstractState
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
 
-      return 1;
+      return successState;
     }
 
     public override Program.CPFStates checkEvents()
@@ -98,7 +98,7 @@ namespace abstractState
         StateBase.basicStateExit(false);
       }
 
-      return 1;
+      return successState;
     }
     public override Program.CPFStates doTimeoutAction()
     {

@@ -31,7 +31,7 @@ namespace abstractState
       currentAction = Action.incrementProfile;
       // Starts every profile at the first pressure table.
       SV.PressureTableNum = 0;
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -47,7 +47,7 @@ namespace abstractState
       }
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
-      return 1;
+      return successState;
     }
 
     public override Program.CPFStates checkEvents()
@@ -70,7 +70,7 @@ namespace abstractState
         StateBase.basicStateExit(false);
       }
 
-      return 1;
+      return successState;
     }
     public override Program.CPFStates doTimeoutAction()
     {

@@ -30,7 +30,7 @@ namespace abstractState
 
       currentAction = Action.wait;
 
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -50,7 +50,7 @@ namespace abstractState
       }
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
-      return 1;
+      return successState;
 
     }
 
@@ -74,7 +74,7 @@ namespace abstractState
             StateBase.basicStateExit(false);
         }
 
-        return 1;
+        return successState;
     }
     public override Program.CPFStates doTimeoutAction()
     {

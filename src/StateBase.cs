@@ -64,7 +64,7 @@ namespace abstractState
       SV.RunPVPID = false;
       SV.CheckStuckPressure = true;
       ActionReturn = 0;
-      return 1;
+      return successState;
     }
     /// <summary>
     /// The motor is stopped only on a normal exit; a timed-out exit just logs.
@@ -81,7 +81,7 @@ namespace abstractState
         SV.CheckStuckPressure = true;
         Elmo.stopMotor();
       }
-      return 1;
+      return successState;
     }
 
     /// <summary>

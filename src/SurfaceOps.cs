@@ -44,7 +44,7 @@ namespace abstractState
       Optode.doSample(); //start optode sampling when on the surface
       FLBB.sendRunCmd(); //start flbb sampling on the surface
       
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -76,7 +76,7 @@ namespace abstractState
       }
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
-      return 1;
+      return successState;
 
     }
 
@@ -123,7 +123,7 @@ namespace abstractState
       {
         StateBase.basicStateExit(false);
       }
-      return 1; 
+      return successState;
     }
 
     /// <summary>

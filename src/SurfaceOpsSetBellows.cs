@@ -30,7 +30,7 @@ namespace abstractState
 
       currentAction = Action.setBellows;
 
-      return 1;
+      return successState;
     }
 
     public override int doStateActions()
@@ -46,7 +46,7 @@ namespace abstractState
       }
 
       currentAction = (Action)checkReturn(ActionReturn, (int)currentAction);
-      return 1;
+      return successState;
     }
 
     public override Program.CPFStates checkEvents()
@@ -74,7 +74,7 @@ namespace abstractState
         StateBase.basicStateExit(false);
       }
 
-      return 1;
+      return successState;
     }
     /// <summary>
     /// A timeout leads straight to surfaceOps, skipping the dump and the pre-mission wait.
